@@ -11,6 +11,7 @@ namespace Com.HP.App.Alerts
         /// </summary>
         EventInitiated,
         PrintJobInitiated,
-        ForceTriggered
+        ForceTriggered,
+        Timer
     }
 }

@@ -1,4 +1,4 @@
-using Com.HP.HPXML.Mapper.UiElementMapper;
+using static Com.HP.HPXML.Mapper.UiElementMapper;
 
 namespace Com.HP.App.Alerts
 {

@@ -12,7 +12,7 @@ using Com.HP.App.HPToolkit.HPFxApi;
 using Com.HP.App.HPTools;
 using Com.HP.App.HPAppTools;
 using Com.HP.HPXML.Mapper;
-using Com.HP.HPXML.Mapper.UiElementMapper;
+using static Com.HP.HPXML.Mapper.UiElementMapper;
 
 
 namespace Com.HP.App.Alerts

@@ -8,7 +8,7 @@ using Com.HP.App.HPTools.Preferences;
 using Com.HP.HPXML;
 using Com.HP.HPXML.DD.LEDMObjects;
 using Com.HP.HPXML.Mapper;
-using Com.HP.HPXML.Mapper.UiElementMapper;
+using static Com.HP.HPXML.Mapper.UiElementMapper;
 
 namespace Com.HP.App.Alerts
 {

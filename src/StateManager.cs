@@ -1775,7 +1775,7 @@ namespace Com.HP.App.Alerts
 				// and returns, so the counter is decreased only once.
 				if ((tempDevice!=null)&&(tempDevice.Initialized))
 				{
-					modelName = (string)tempDevice.ClientDevice["ModelName"];
+					modelName = (string)tempDevice.ClientDevice["Model"];
 
 					if ((tempDevice.PrintingAlerts)||(tempDevice.SuppliesAlertsErrors)||(tempDevice.SuppliesAlertsWarnings))
 					{
