@@ -695,6 +695,7 @@ namespace Com.HP.App.Alerts
 				{
 					tempDevice.Initialized = true;
 				}
+				RegisterForPrintQueueEvent(tempDevice);
 				_systray.AddPrinterToTurnOffAlerts(tempDevice.DevPort, tempDevice);
 				tempDevice.BeginAlertsSequence(AlertTriggerMode.ForceTriggered, false);  //immediately look for any alerts after a configuration change
 			}
@@ -1134,6 +1135,7 @@ namespace Com.HP.App.Alerts
 						}
 						current = IsAlertSystemOn + 1;
 						IsAlertSystemOn = current;
+						RegisterForPrintQueueEvent(tempDevice);
 					}
 
 					// Register for master switch notifications

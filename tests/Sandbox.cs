@@ -35,6 +35,21 @@ namespace StatusAlerts.Tests
             Preferences.Load(Path.Combine(Folder, "StatusAlerts.settings.xml"));
         }
 
+        /// <summary>
+        /// Sets one value of the sandbox's settings file and reads the file again.
+        /// </summary>
+        public void Set(string name, string type, string value)
+        {
+            string settings = Path.Combine(Folder, "StatusAlerts.settings.xml");
+            System.Xml.XmlDocument doc = new System.Xml.XmlDocument();
+            doc.Load(settings);
+            System.Xml.XmlElement element = (System.Xml.XmlElement)doc.SelectSingleNode("//Value[@name='" + name + "']");
+            element.SetAttribute("type", type);
+            element.InnerText = value;
+            doc.Save(settings);
+            Preferences.Load(settings);
+        }
+
         public string Printer(string name)
         {
             return Path.Combine(Folder, "printers", name + ".xml");
