@@ -40,8 +40,6 @@ namespace Com.HP.App.Alerts
             _notifyIcon.Visible = true;
         }
 
-        public ContextMenu Menu { get { return _menu; } }
-
         public void AddPrinterToTurnOffAlerts(string devPort, StateDevice device)
         {
             SetPrinterItem(devPort, "Turn alerts off for " + device.DevName, false);
