@@ -733,7 +733,7 @@ namespace Com.HP.App.Alerts
                                     //-1 means the user didn't want to snooze it
                                     t.AlertInfo.TimeSpanTillShow = new TimeSpan(index, 0, 0);//these are in the form; #hours, #minutes, #seconds
                                     t.AlertInfo.SpecificTimeToShow = DateTime.Now;
-                                    t.AlertInfo.SpecificTimeToShow.Add(t.AlertInfo.TimeSpanTillShow);
+                                    t.AlertInfo.SpecificTimeToShow = t.AlertInfo.SpecificTimeToShow.Add(t.AlertInfo.TimeSpanTillShow);
                                     t.AlertInfo.Repopup = true;
 
                                     _numberOfSnoozedAlerts += 1; //increase the number of snoozed alerts
