@@ -7,7 +7,7 @@ using Com.HP.App.HPToolkit.HPDevice;
 namespace Com.HP.App.Alerts
 {
     /// <summary>
-    /// The popup of one printer alert. Closing it sets AlertCallbackState and raises
+    /// The popup of one printer alert. Its OK sets AlertCallbackState and raises
     /// PopupCallBackEvent.
     /// </summary>
     public class LEDMPopupAlert : Form
@@ -44,13 +44,37 @@ namespace Com.HP.App.Alerts
     }
 
     /// <summary>
-    /// The popup of a printer or supplies alert.
+    /// The popup of a printer or supplies alert: the alert, a snooze choice and OK. OK hides the
+    /// popup, so that a snoozed alert can be shown again when it is due.
     /// </summary>
     public class LEDMPopupAlertCL20 : LEDMPopupAlert
     {
+        static readonly string[] SnoozeChoices = { "Do not remind me", "Remind me in 1 hour", "Remind me in 4 hours", "Remind me in 24 hours" };
+        /// <summary>
+        /// The hours of each snooze choice; -1 is no snooze.
+        /// </summary>
+        static readonly int[] SnoozeHours = { -1, 1, 4, 24 };
+
+        ComboBox _snooze;
+
         public LEDMPopupAlertCL20(AlertInfo info, Image deviceImage, bool customImage, Bitmap severityIcon, ClientDevice device, SuppliesStatusArrayProcessor ssap)
         {
-            Text = info.FriendlyName;
+            FlowLayoutPanel panel = AlertView.Build(this, info, deviceImage, severityIcon);
+            ControlBox = false;
+            _snooze = new ComboBox();
+            _snooze.DropDownStyle = ComboBoxStyle.DropDownList;
+            _snooze.Width = 200;
+            _snooze.Items.AddRange(SnoozeChoices);
+            _snooze.SelectedIndex = 0;
+            panel.Controls.Add(_snooze);
+            AcceptButton = AlertView.AddButton(panel, "OK", new EventHandler(OnOk));
+        }
+
+        void OnOk(object sender, EventArgs e)
+        {
+            _snoozeDelayTime = SnoozeHours[_snooze.SelectedIndex];
+            Hide();
+            OnPopupCallBack(AlertState.Close);
         }
     }
 }
