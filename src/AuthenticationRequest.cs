@@ -6,17 +6,22 @@ namespace Com.HP.App.Alerts
 {
     /// <summary>
     /// The cartridge verification request, in the form XmlSerializer writes: a referrer, the
-    /// locale and one Authentication per cartridge.
+    /// locale and one Authentication per cartridge, every element in the request's namespace
+    /// (OCVXmlRequest declares that namespace on the root again after serializing).
     /// </summary>
-    [XmlRoot("AuthenticationRequest")]
+    [XmlRoot("AuthenticationRequest", Namespace = AuthenticationRequest.Namespace)]
+    [XmlType(Namespace = AuthenticationRequest.Namespace)]
     public class AuthenticationRequest
     {
+        public const string Namespace = "http://www.printvendor.example/schemas/imaging/ljs/authenticationrequest/2010/04/27";
+
         [XmlElement("Referrer", typeof(Referrer))]
         [XmlElement("LocaleInformationSources", typeof(LocaleInformationSources))]
         [XmlElement("AuthenticationList", typeof(AuthenticationList))]
         public object[] Items;
     }
 
+    [XmlType(Namespace = AuthenticationRequest.Namespace)]
     public class Referrer
     {
         [XmlAttribute]
@@ -25,12 +30,14 @@ namespace Com.HP.App.Alerts
         public string Value;
     }
 
+    [XmlType(Namespace = AuthenticationRequest.Namespace)]
     public class LocaleInformationSources
     {
         [XmlElement("LocaleInformationSource")]
         public LocaleInformationSource[] LocaleInformationSource;
     }
 
+    [XmlType(Namespace = AuthenticationRequest.Namespace)]
     public class LocaleInformationSource
     {
         [XmlAttribute]
@@ -39,12 +46,14 @@ namespace Com.HP.App.Alerts
         public string TimeStamp;
     }
 
+    [XmlType(Namespace = AuthenticationRequest.Namespace)]
     public class AuthenticationList
     {
         [XmlElement("Authentication")]
         public Authentication[] Authentication;
     }
 
+    [XmlType(Namespace = AuthenticationRequest.Namespace)]
     public class Authentication
     {
         [XmlAttribute]
@@ -52,6 +61,7 @@ namespace Com.HP.App.Alerts
         public Verification Verification;
     }
 
+    [XmlType(Namespace = AuthenticationRequest.Namespace)]
     public class Verification
     {
         [XmlAttribute]
@@ -65,6 +75,7 @@ namespace Com.HP.App.Alerts
         public VerificationData[] VerificationData;
     }
 
+    [XmlType(Namespace = AuthenticationRequest.Namespace)]
     public class VerificationData
     {
         [XmlAttribute]

@@ -210,12 +210,16 @@ namespace Com.HP.App.Alerts
         
 
         /// <summary>
-        /// The event is raised with no null check, so a subscriber must be attached before any send
-        /// or abort.
+        /// A reply raised once no subscriber is attached goes to no one. An abort raises two: the
+        /// Aborted reply, after which the agent detaches, and then the Error of the cancelled read.
         /// </summary>
         protected void OnCheckerSpotReply(CheckerSpotRequestStatus status)
         {
-            CheckerSpotReplyEvent(this, new CheckerSpotReplyEventArgs(status));
+            CheckerSpotReply reply = CheckerSpotReplyEvent;
+            if (reply != null)
+            {
+                reply(this, new CheckerSpotReplyEventArgs(status));
+            }
         }
 
         private void RespCallback(IAsyncResult asynchronousResult)
