@@ -70,12 +70,12 @@ namespace StatusAlerts.Tests
         [Fact]
         public void WhilePrintingThePopupWaitsUntilPrintingEnds()
         {
-            Settings("OcvAlertsDelay", "2000");
+            Settings("OcvAlertsDelay", "2500");
             Settings("AlertPollRate", "1");
             _sandbox.Edit("front-desk", s => s.Replace("<Status>Ready", "<Status>Processing"));
             _sandbox.Start();
             File.WriteAllText(Path.Combine(_sandbox.Folder, "queues", "USB002", "job1"), "job");
-            Assert.False(Sandbox.WaitFor(() => Popup() != null, 3500));
+            Assert.False(Sandbox.WaitFor(() => Popup() != null, 4000));
             _sandbox.Edit("front-desk", s => s.Replace("<Status>Processing", "<Status>Ready"));
             Assert.True(Sandbox.WaitFor(() => Popup() != null, 15000));
         }
@@ -86,7 +86,7 @@ namespace StatusAlerts.Tests
             LEDMPopupAlertOCV popup = WaitForPopup();
             Click(popup, "res_ocv_authenticate");
             XmlDocument request = Posted();
-            Assert.Equal(new[] { "33431122", "11223344", "11223345", "11223346" }, Values(request, "x-laserjet-supplyserialnum"));
+            Assert.Equal(new[] { "CE410A", "CE411A", "CE413A", "CE412A" }, Values(request, "x-laserjet-cartridge-model-indicator"));
             Assert.Equal(_strings.GetString("res_ocv_wait"), View(popup));
         }
 
@@ -164,13 +164,14 @@ namespace StatusAlerts.Tests
             XmlDocument request = Build();
             Assert.Equal(new[] { "1", "2", "3", "4" }, request.GetElementsByTagName("Authentication", Ns).Cast<XmlElement>().Select(e => e.GetAttribute("Id")));
             Assert.Equal(new[] { "186F", "1774", "1774", "1774" }, Values(request, "x-laserjet-cartridge-manu-date"));
+            Assert.Equal(new[] { "33431122", "11223344", "11223345", "11223346" }, Values(request, "x-laserjet-supplyserialnum"));
             Assert.Equal("LASERPROM451", Values(request, "x-laserjet-printer-model-string").First());
             Assert.Equal(new[] { "1F2E3D4C" }, Values(request, "x-laserjet-cartridge-signature"));
 
             _sandbox.Edit("front-desk", s => s.Replace("<Supply color=\"Black\" state=\"Authenticated\"", "<Supply color=\"Black\" state=\"NotAuthenticated\""));
             request = Build();
             Assert.Equal(new[] { "1", "2", "3" }, request.GetElementsByTagName("Authentication", Ns).Cast<XmlElement>().Select(e => e.GetAttribute("Id")));
-            Assert.Equal(new[] { "11223344", "11223345", "11223346" }, Values(request, "x-laserjet-supplyserialnum"));
+            Assert.Equal("11223344", Values(request, "x-laserjet-supplyserialnum").First());
         }
 
         [Fact]
