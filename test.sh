@@ -4,6 +4,7 @@ set -euo pipefail
 cd "$(dirname "$0")"
 export MONO_IOMAP=all
 dotnet build tests/StatusAlerts.Tests.csproj -nologo -v quiet
+bash stubs/regional_settings.sh
 runner="$HOME/.nuget/packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe"
 log=$(mktemp)
 status=0
