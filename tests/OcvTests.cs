@@ -40,16 +40,12 @@ namespace StatusAlerts.Tests
             _strings = new StringFactory(Path.Combine(_sandbox.Folder, "strings.xml"));
             _service = new TcpListener(IPAddress.Loopback, 0);
             _service.Start();
-            Settings("OcvAlertsDelay", "100");
-            Settings("OCV_Checkerspot_URL", "http://127.0.0.1:" + ((IPEndPoint)_service.LocalEndpoint).Port + "/ocv?ver=0001");
+            _sandbox.Set("OcvAlertsDelay", "100");
+            _sandbox.Set("OCV_Checkerspot_URL", "http://127.0.0.1:" + ((IPEndPoint)_service.LocalEndpoint).Port + "/ocv?ver=0001");
         }
 
         public void Dispose()
         {
-            foreach (Form popup in Application.OpenForms.OfType<LEDMPopupAlertOCV>().ToArray())
-            {
-                popup.Close();
-            }
             _service.Stop();
             if (_client != null)
             {
@@ -61,7 +57,7 @@ namespace StatusAlerts.Tests
         [Fact]
         public void PopupOpensAfterTheFirstRunWait()
         {
-            Settings("OcvAlertsDelay", "400");
+            _sandbox.Set("OcvAlertsDelay", "400");
             _sandbox.Start();
             Assert.Null(Popup());
             Assert.Equal(_strings.GetString("res_ocv_message"), View(WaitForPopup()));
@@ -70,8 +66,8 @@ namespace StatusAlerts.Tests
         [Fact]
         public void WhilePrintingThePopupWaitsUntilPrintingEnds()
         {
-            Settings("OcvAlertsDelay", "2500");
-            Settings("AlertPollRate", "1");
+            _sandbox.Set("OcvAlertsDelay", "2500");
+            _sandbox.Set("AlertPollRate", "1");
             _sandbox.Edit("front-desk", s => s.Replace("<Status>Ready", "<Status>Processing"));
             _sandbox.Start();
             File.WriteAllText(Path.Combine(_sandbox.Folder, "queues", "USB002", "job1"), "job");
@@ -197,16 +193,6 @@ namespace StatusAlerts.Tests
         public void ResultCodeMapsTheResultText(string result, OCVAuthenticationStatus status)
         {
             Assert.Equal(status, new AuthenticationResponse("1", result).ResultCode);
-        }
-
-        void Settings(string name, string value)
-        {
-            string file = Path.Combine(_sandbox.Folder, "StatusAlerts.settings.xml");
-            XmlDocument doc = new XmlDocument();
-            doc.Load(file);
-            doc.SelectSingleNode("//Value[@name='" + name + "']").InnerText = value;
-            doc.Save(file);
-            Preferences.Load(file);
         }
 
         static LEDMPopupAlertOCV Popup()

@@ -17,7 +17,7 @@ namespace StatusAlerts.Tests
     /// Alert popups, notification methods and snoozing, on the sample printer "Office Color"
     /// (USB001): three low cartridges (cyan, magenta, yellow) and a paper jam.
     /// </summary>
-    public class PopupTests : IDisposable
+    public class PopupTests
     {
         const string Port = "USB001";
         const string Low = "Cyan, magenta and yellow cartridges are low";
@@ -28,9 +28,7 @@ namespace StatusAlerts.Tests
         {
             using (Sandbox sandbox = new Sandbox())
             {
-                string settings = Path.Combine(sandbox.Folder, "StatusAlerts.settings.xml");
-                File.WriteAllText(settings, File.ReadAllText(settings).Replace("\"AlertPollRate\" type=\"string\">10<", "\"AlertPollRate\" type=\"string\">1<"));
-                Preferences.Load(settings);
+                sandbox.Set("AlertPollRate", "1");
                 SetStatus(sandbox, "Processing");
                 StateDevice device = sandbox.Start().GetStateDevice(Port);
 
@@ -112,7 +110,6 @@ namespace StatusAlerts.Tests
                 Assert.Equal(3, saved.Count);
                 Assert.All(saved, p => Assert.InRange(p.timeToShow, DateTime.Now.AddMinutes(59), DateTime.Now.AddHours(1)));
 
-                CloseAll();
                 sandbox.Stop();
                 device = sandbox.Start().GetStateDevice(Port);
                 Print();
@@ -207,21 +204,6 @@ namespace StatusAlerts.Tests
             }
         }
 
-        public void Dispose()
-        {
-            CloseAll();
-        }
-
-        static void CloseAll()
-        {
-            foreach (Form form in Application.OpenForms.Cast<Form>().ToList())
-            {
-                if ((form is LEDMPopupAlert) || (form is DesktopAlertWindow))
-                {
-                    form.Close();
-                }
-            }
-        }
 
         static void Print()
         {

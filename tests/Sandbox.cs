@@ -38,13 +38,12 @@ namespace StatusAlerts.Tests
         /// <summary>
         /// Sets one value of the sandbox's settings file and reads the file again.
         /// </summary>
-        public void Set(string name, string type, string value)
+        public void Set(string name, string value)
         {
             string settings = Path.Combine(Folder, "StatusAlerts.settings.xml");
             System.Xml.XmlDocument doc = new System.Xml.XmlDocument();
             doc.Load(settings);
             System.Xml.XmlElement element = (System.Xml.XmlElement)doc.SelectSingleNode("//Value[@name='" + name + "']");
-            element.SetAttribute("type", type);
             element.InnerText = value;
             doc.Save(settings);
             Preferences.Load(settings);
@@ -72,10 +71,14 @@ namespace StatusAlerts.Tests
         }
 
         /// <summary>
-        /// Stops like the tray's Exit does.
+        /// Stops like the tray's Exit does; the windows close as they do when the program ends.
         /// </summary>
         public void Stop()
         {
+            foreach (Form form in new System.Collections.ArrayList(Application.OpenForms))
+            {
+                form.Close();
+            }
             if (StateManager != null)
             {
                 StateManager.StoreSnoozedAlerts();

@@ -68,6 +68,24 @@ namespace StatusAlerts.Tests
         }
 
         [Fact]
+        public void PrintJobsReachAPrinterWhoseAlertsWentOffAndOnAgain()
+        {
+            using (Sandbox sandbox = new Sandbox())
+            {
+                string log = Path.Combine(sandbox.Folder, "debug.log");
+                StateManager sm = sandbox.Start();
+                // Off, off, on, off, on: the last off stops the print monitors, the last on starts them again.
+                foreach (object[] step in new[] { new object[] { "USB001", false }, new object[] { "USB002", false }, new object[] { "USB001", true }, new object[] { "USB001", false }, new object[] { "USB001", true } })
+                {
+                    sm.UpdateAlertsSettingsForADevice((string)step[0], (bool)step[1], true, true, false, true, true, true, false);
+                }
+                sandbox.Set("DebugLogFile", log);
+                File.WriteAllText(Path.Combine(sandbox.Folder, "queues", "USB001", "job"), "");
+                Assert.True(Sandbox.WaitFor(() => File.Exists(log) && File.ReadAllText(log).Contains("Receive printer job change for Office Color")));
+            }
+        }
+
+        [Fact]
         public void SettingsOfAStateDeviceAreSavedAndRestored()
         {
             using (Sandbox sandbox = new Sandbox())
@@ -130,7 +148,7 @@ namespace StatusAlerts.Tests
             {
                 string log = Path.Combine(sandbox.Folder, "debug.log");
                 sandbox.Start();
-                sandbox.Set("DebugLogFile", "string", log);
+                sandbox.Set("DebugLogFile", log);
                 sandbox.Edit("office-color", text => text.Replace("<Alert id=\"PaperJam\" severity=\"Error\" priority=\"1\" location=\"Tray 2\" />", ""));
                 Assert.True(Sandbox.WaitFor(() => File.Exists(log) && File.ReadAllText(log).Contains("LEDMXMLStateDevice(USB001) BeginAlertsSequence >>")));
                 Assert.Contains("ServiceEventingCallback :: Call begin alerts sequence", File.ReadAllText(log));
