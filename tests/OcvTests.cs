@@ -20,8 +20,8 @@ namespace StatusAlerts.Tests
 {
     /// <summary>
     /// Cartridge protection on the Front Desk sample printer. The verification service is a
-    /// listener of the test's own on 127.0.0.1 that takes the request and never answers, so no
-    /// reply reaches ParseResponse. Building a request reads LocaleName from mono's registry,
+    /// listener of the test's own on 127.0.0.1 that takes the request; only the reply test
+    /// answers it. Building a request reads LocaleName from mono's registry,
     /// which stubs/regional_settings.sh sets (the start command runs it).
     /// </summary>
     public class OcvTests : IDisposable
@@ -115,6 +115,29 @@ namespace StatusAlerts.Tests
             string log = File.ReadAllText(_sandbox.Printer("front-desk") + ".log");
             Assert.Equal(new[] { "Black", "Cyan", "Magenta" }, log.Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries).Select(line => line.Split(' ').Last().Trim()));
             Assert.True(popup.IsDisposed);
+        }
+
+        [Theory]
+        [InlineData("FirstTimeVerifiedGenuineHP VerifiedGenuineHP FirstTimeVerifiedGenuineHP VerifiedGenuineHP", "res_ocv_genuine")]
+        [InlineData("VerifiedGenuineHP VerifiedGenuineHP VerifiedGenuineHP VerifiedNonHP", "res_ocv_risks")]
+        [InlineData(null, "res_ocv_error")]
+        public void TheReplyPageShowsItsResult(string results, string view)
+        {
+            LEDMPopupAlertOCV popup = WaitForPopup();
+            Click(popup, "res_ocv_authenticate");
+            Posted();
+            string page = "<html><body><form><input type=\"hidden\" name=\"OCV_XML\" value=\"\">";
+            if (results != null)
+            {
+                string xml = "<AuthenticationResponse>" + string.Concat(results.Split(' ').Select((result, i) => "<Authentication Id=\"" + (i + 1) + "\"><Result>" + result + "</Result></Authentication>")) + "</AuthenticationResponse>";
+                // Encoded twice: the page's character references are decoded, then ParseResponse decodes the value.
+                page += "<!-- <br> <input name=\"OCV_XML_RESULT\" value=\"\"> --><INPUT Value='" + WebUtility.HtmlEncode(WebUtility.HtmlEncode(xml)) + "' NAME=OCV_XML_RESULT type=hidden>";
+            }
+            byte[] body = Encoding.UTF8.GetBytes(page + "</form></body></html>");
+            byte[] head = Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nContent-Type: text/html\r\nContent-Length: " + body.Length + "\r\nConnection: close\r\n\r\n");
+            _client.GetStream().Write(head, 0, head.Length);
+            _client.GetStream().Write(body, 0, body.Length);
+            Assert.True(Sandbox.WaitFor(() => View(popup) == _strings.GetString(view)));
         }
 
         [Fact]
