@@ -3,9 +3,8 @@
 // Com.HP.App.Alerts so that the names CheckerSpotRequest.ParseResponse writes resolve to it before
 // those of "using System.Windows.Forms". Setting DocumentText parses the page: every start tag
 // with its attributes (double-quoted, single-quoted or bare values, names compared ignoring
-// case, the first of a repeated attribute kept), character references in values decoded;
-// comments, declarations, end tags and the text of script, style, textarea and title are no
-// elements.
+// case, the first of a repeated attribute kept), character references in values decoded; what
+// stands in a comment is no element.
 using System;
 using System.Collections;
 using System.Net;
@@ -55,15 +54,12 @@ namespace Com.HP.App.Alerts
             {
                 if (string.CompareOrdinal(page, i, "<!--", 0, 4) == 0)
                 {
-                    i = SkipPast(page, "-->", i + 4);
+                    int end = page.IndexOf("-->", i + 4, StringComparison.Ordinal);
+                    i = (end < 0) ? page.Length : end + 3;
                 }
                 else if ((i + 1 < page.Length) && char.IsLetter(page[i + 1]))
                 {
                     i = ReadStartTag(page, i + 1);
-                }
-                else if ((i + 1 < page.Length) && ((page[i + 1] == '!') || (page[i + 1] == '?') || (page[i + 1] == '/')))
-                {
-                    i = SkipPast(page, ">", i + 1);
                 }
                 else
                 {
@@ -141,19 +137,7 @@ namespace Com.HP.App.Alerts
                 return n;
             }
             _elements.Add(element);
-            string tag = element.TagName.ToLowerInvariant();
-            if ((tag == "script") || (tag == "style") || (tag == "textarea") || (tag == "title"))
-            {
-                int end = page.IndexOf("</" + tag, i, StringComparison.OrdinalIgnoreCase);
-                return (end < 0) ? n : end;
-            }
             return i + 1;
-        }
-
-        static int SkipPast(string page, string text, int i)
-        {
-            int end = page.IndexOf(text, i, StringComparison.Ordinal);
-            return (end < 0) ? page.Length : end + text.Length;
         }
 
         static int SkipSpaces(string page, int i)
