@@ -116,6 +116,7 @@ namespace Com.HP.App.Alerts
 					uiMode = obj.ToString();	//returns a string
 					DebugOutput.WriteLine("GetUITestHarnessMode(): obj is not null - UITestHarness =" + uiMode, 3);
 				}
+				uiModeKey.Close();
 
 				// Only the exact value "1" enables test-harness mode. The key or value being
 				// absent means off.
@@ -374,14 +375,14 @@ namespace Com.HP.App.Alerts
 				}
 			}
 
-			if (NewShownAlerts != null && NewShownAlerts.Count > 0)
+			if (NewShownAlerts != null)
 			{
 				if (_listOfDisplayedAlerts == null)
 					_listOfDisplayedAlerts = new ArrayList();
 
 				_listOfDisplayedAlerts.Clear();
-				// The new list replaces the old one only when at least one alert is shown. If
-				// nothing is shown, the old list stays even though its popups were just retracted.
+				// The new list replaces the old one even when nothing is shown, so alerts whose
+				// popups were just retracted are new again when they come back.
 				_listOfDisplayedAlerts = NewShownAlerts;
 			}
 
@@ -510,10 +511,10 @@ namespace Com.HP.App.Alerts
 			switch (token.AlertInfo.LedmSeverity)
 			{
 				case UiElementMapper.UiAlertSeverity.Information:
-					tempBm = Bitmap.FromHicon(SystemIcons.Error.Handle);
+					tempBm = Bitmap.FromHicon(SystemIcons.Information.Handle);
 					break;
 				case UiElementMapper.UiAlertSeverity.Error:
-					tempBm = Bitmap.FromHicon(SystemIcons.Exclamation.Handle);
+					tempBm = Bitmap.FromHicon(SystemIcons.Error.Handle);
 					break;
 				case UiElementMapper.UiAlertSeverity.Warning:
 					tempBm = Bitmap.FromHicon(SystemIcons.Exclamation.Handle);
@@ -1088,6 +1089,7 @@ namespace Com.HP.App.Alerts
 										temp == UiElementMapper.UiStatusCategory.PrintingPageDirect)
 									{
 										isprinting = true;
+										break;
 									}
 									else
 									{
@@ -1284,6 +1286,7 @@ namespace Com.HP.App.Alerts
 
 			if (tonerKey != null)
 			{
+				tonerKey.Close();
 				return true;
 			}
 			return false;

@@ -20,9 +20,9 @@ namespace Com.HP.App.Alerts
         {
             _jobid = jobid;
             // Keeps only the text before the first comma, e.g. "Printer A,winspool,Ne01:" becomes
-            // "Printer A". A name with no comma makes IndexOf return -1 and Substring throw; a
-            // null name throws as well.
-            _printerName = printerName.Substring(0, printerName.IndexOf(","));
+            // "Printer A". A name with no comma is kept whole; a null name throws.
+            int comma = printerName.IndexOf(",");
+            _printerName = (comma < 0) ? printerName : printerName.Substring(0, comma);
         }
 
         public string PrinterName { get { return _printerName; } }

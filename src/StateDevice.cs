@@ -867,16 +867,17 @@ namespace Com.HP.App.Alerts
 				this._listOfDisplayedAlerts.Remove(temp);
 				if (temp.isLedmToken)
 				{
-					// A cleared alert's saved snooze entry is removed through the parent store,
-					// and the snooze counter is decremented. This happens even if the token was
-					// never snoozed, so the counter can drop below zero.
+					// A cleared alert's saved snooze entry is removed through the parent store.
+					// The snooze counter is decremented only for a token still waiting to be
+					// re-shown.
 					this._parent.RemoveSnoozedLEDMAlert(this.DevPort, temp.AlertInfo.SpecificTimeToShow, temp.AlertInfo.TimeSpanTillShow, temp.LedmErrorCode);
 				}
 				else
 				{
 					this._parent.RemoveSnoozedAlert(this.DevPort, temp.AlertInfo.SpecificTimeToShow, temp.AlertInfo.TimeSpanTillShow, temp.ErrorCodes);
 				}
-				this._numberOfSnoozedAlerts--;
+				if (temp.AlertInfo.Repopup)
+					this._numberOfSnoozedAlerts--;
 			}
 			DebugOutput.WriteLine("StateDevice() CompareReducedAlertTokenLists <<", 3);
 		} // end of CompareReducedAlertTokenLists method.
@@ -1204,6 +1205,7 @@ namespace Com.HP.App.Alerts
 			System.IO.Stream fromNet = this.GetType().Assembly.GetManifestResourceStream(BMPName);
 			byte[] NetDevicesArray = new byte[fromNet.Length];
 			fromNet.Read(NetDevicesArray,0,Convert.ToInt32(fromNet.Length));
+			fromNet.Close();
 			ImageConverter ic = new ImageConverter();
 			ic.CanConvertFrom(NetDevicesArray.GetType());
 			bmp = (Bitmap)ic.ConvertFrom(NetDevicesArray);
@@ -1354,11 +1356,11 @@ namespace Com.HP.App.Alerts
 				ArrayList repopUpList = new ArrayList();
 				foreach (AlertToken token in this._listOfDisplayedAlerts)
 				{
-					if (token.LedmPopupAlert != null)
+					if ((token.LedmPopupAlert != null) || (!token.isLedmToken))
 					{
 						DateTime CurrentTime = DateTime.Now;
-						// Only tokens that already have a popup form (LedmPopupAlert set) are
-						// checked, so a snoozed token without a created popup is never re-shown by
+						// LEDM tokens are checked only once they have a popup form (LedmPopupAlert
+						// set), so a snoozed LEDM token without a created popup is never re-shown by
 						// this tick. CompareTo returns zero or more once now has reached
 						// SpecificTimeToShow, so an alert is due at or after its stored time and
 						// only while Repopup is still true.
@@ -1463,10 +1465,8 @@ namespace Com.HP.App.Alerts
 								if ((old.AlertTableData != null) && (CompareLEDMAlertStatesForSnoozedAlertRestart(current.LedmErrorCode, old.AlertTableData)))
 								{
 									exchangeAlertTokens = true;
-									// Only an LEDM match marks the saved entry as kept. A matching
-									// non-LEDM entry still restores the token's snooze time but is
-									// queued for removal too, and removal always goes through
-									// RemoveSnoozedLEDMAlert.
+									// A match marks the saved entry as kept, as does a non-LEDM match
+									// below. Removal always goes through RemoveSnoozedLEDMAlert.
 									SnoozeAlertRemoveOK = true;
 								}
 							}
@@ -1477,6 +1477,7 @@ namespace Com.HP.App.Alerts
 									if (this.CompareErrorCodeArraysForSnoozedAlertRestart(current.ErrorCodes, old.ErrorCodes))
 									{
 										exchangeAlertTokens = true;
+										SnoozeAlertRemoveOK = true;
 									}
 								}
 							}

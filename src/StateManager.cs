@@ -493,11 +493,12 @@ namespace Com.HP.App.Alerts
 
 		if (tempDevice != null)
 		{
-			// Switching alerts off saves the setting first, then takes one off the counter,
-			// unregisters, drops the device's queued job ids and clears its timer and shown
-			// alerts.
+			// Switching alerts off saves the setting first, then takes one off the counter if the
+			// device was counted (running, with alerts and an alert kind on), unregisters, drops
+			// the device's queued job ids and clears its timer and shown alerts.
 			if (!AlertsOn) 
 			{
+				bool counted = (tempDevice.Initialized)&&(tempDevice.AlertSystemOn)&&((tempDevice.PrintingAlerts)||(tempDevice.SuppliesAlertsErrors)||(tempDevice.SuppliesAlertsWarnings));
 				tempDevice.AlertSystemOn = AlertsOn;
 
 				if (tempDevice.LEDMDevice)        //set persistence
@@ -511,7 +512,7 @@ namespace Com.HP.App.Alerts
 
 				int temp = IsAlertSystemOn;
 				// The count never goes below zero. Reaching zero stops the WMI print job monitor.
-				if (temp!=0)
+				if ((temp!=0)&&(counted))
 				{
 					temp--;
 					IsAlertSystemOn = temp;
@@ -915,8 +916,8 @@ namespace Com.HP.App.Alerts
 				Monitor.Enter(syncRoot);
 				try
 				{	
-					// The Hashtable indexer returns null for a missing key. tempDevice is only
-					// used once Contains has confirmed the port.
+					// The Hashtable indexer returns null for a missing key. For a missing port,
+					// tempDevice is read again once the device is initialized below.
 					tempDevice = (StateDevice)_printerList[xmlObjectManager.Device.PortName];
 
 					if (_printerList.Contains(xmlObjectManager.Device.PortName))
@@ -935,6 +936,7 @@ namespace Com.HP.App.Alerts
 						if (xmlObjectManager.Device.IsLedmDataModel)    //initialize it.
 						{
 							InitializeALEDMXMLDevice(xmlObjectManager.Device);
+							tempDevice = (StateDevice)_printerList[xmlObjectManager.Device.PortName];
 						}
 						//Removing print job in collection
 						Object syncRoot2 = _currentWMIPrintJobs.SyncRoot;
@@ -1042,9 +1044,9 @@ namespace Com.HP.App.Alerts
 				// decreased twice for one device.
 				if((tempDevice != null)&&(tempDevice.Initialized))
 				{
-					// Only devices with an alert kind on were counted, so only they are taken off
-					// the counter.
-					if ((tempDevice.PrintingAlerts)||(tempDevice.SuppliesAlertsErrors)||(tempDevice.SuppliesAlertsWarnings))
+					// Only devices with alerts and an alert kind on were counted, so only they are
+					// taken off the counter.
+					if ((tempDevice.AlertSystemOn)&&((tempDevice.PrintingAlerts)||(tempDevice.SuppliesAlertsErrors)||(tempDevice.SuppliesAlertsWarnings)))
 					{
 						temp = IsAlertSystemOn;
 											
@@ -1123,7 +1125,7 @@ namespace Com.HP.App.Alerts
 				// Initialized test in SuspendAllDevicePolling.
 				if((tempDevice != null)&&(!tempDevice.Initialized))
 				{
-					if ((tempDevice.PrintingAlerts)||(tempDevice.SuppliesAlertsErrors)||(tempDevice.SuppliesAlertsWarnings))
+					if ((tempDevice.AlertSystemOn)&&((tempDevice.PrintingAlerts)||(tempDevice.SuppliesAlertsErrors)||(tempDevice.SuppliesAlertsWarnings)))
 					{
 						current = IsAlertSystemOn;
 						// The monitor is started before the increment, so only the 0 to 1 change
@@ -1139,7 +1141,7 @@ namespace Com.HP.App.Alerts
 					}
 
 					// Register for master switch notifications
-					if ((tempDevice.PrintingAlerts)||(tempDevice.SuppliesAlertsErrors)||(tempDevice.SuppliesAlertsWarnings))
+					if ((tempDevice.AlertSystemOn)&&((tempDevice.PrintingAlerts)||(tempDevice.SuppliesAlertsErrors)||(tempDevice.SuppliesAlertsWarnings)))
 					{
 						if (!tempDevice.RegisteredWithMasterSwitch)
 						{
@@ -1468,8 +1470,8 @@ namespace Com.HP.App.Alerts
 			{
 				dev = (ClientDevice) _trackingDisconnectedDevices[devicePortName];
 				XmlObjectManager xmlObjectManager = (XmlObjectManager) dev["XmlObjectManager"];
-				xmlObjectManager.DeviceConnected += new XmlObjectManager.DeviceConnectedEventHandler(this.DeviceConnected);
-				xmlObjectManager.DeviceDisconnected += new XmlObjectManager.DeviceDisconnectedEventHandler(this.DeviceDisconnected);
+				xmlObjectManager.DeviceConnected -= new XmlObjectManager.DeviceConnectedEventHandler(this.DeviceConnected);
+				xmlObjectManager.DeviceDisconnected -= new XmlObjectManager.DeviceDisconnectedEventHandler(this.DeviceDisconnected);
 				_trackingDisconnectedDevices.Remove(devicePortName);
 			}
 		}
@@ -1484,6 +1486,8 @@ namespace Com.HP.App.Alerts
 		Monitor.Enter(printerlist);
 		try
 		{
+			if (_printerList.Contains(devicePortName))
+				RemoveServiceEventSubscription((StateDevice)_printerList[devicePortName]);
 			_printerList.Remove(devicePortName);
 		}
 		finally
@@ -1641,9 +1645,10 @@ namespace Com.HP.App.Alerts
 		string printerName = (string) printJob["Name"];
 		// WMI reports a job's Name as the printer name, a comma, then the job number. Only the
 		// part before the first comma is kept, so "Office Printer, 12" becomes "Office Printer". A
-		// Name with no comma makes IndexOf return -1, and Substring then throws. OnPrintJobChange
-		// catches and logs that exception.
-		printerName = printerName.Substring(0, printerName.IndexOf(","));
+		// Name with no comma is kept whole.
+		int comma = printerName.IndexOf(",");
+		if (comma >= 0)
+			printerName = printerName.Substring(0, comma);
 
 		HPDebug.DebugOutput.WriteLine("Checking to see if printJob is already being processed", HPDebug.MEDIUM_VERBOSITY + 1);
 

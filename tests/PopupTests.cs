@@ -38,6 +38,10 @@ namespace StatusAlerts.Tests
                 Assert.NotNull(Popup(Jam));
                 Assert.True(device.AlertTimerActive);
 
+                // A printing status keeps the polling on, whatever status follows it.
+                SetStatus(sandbox, "Processing</Status><Status>Ready");
+                Assert.False(Sandbox.WaitFor(() => !device.AlertTimerActive, 2500));
+
                 SetStatus(sandbox, "Ready");
                 Assert.True(Sandbox.WaitFor(() => !device.AlertTimerActive));
             }
@@ -72,6 +76,26 @@ namespace StatusAlerts.Tests
                 SetAlerts(sandbox);
                 Print();
                 Assert.True(Sandbox.WaitFor(() => Popups().Count == 0));
+            }
+        }
+
+        [Fact]
+        public void PopupsRetractedByACheckThatShowsNothingShowAgainWhenTheirAlertsReturn()
+        {
+            using (Sandbox sandbox = new Sandbox())
+            {
+                SetMethods(sandbox.Start(), true, true, false);
+                Print();
+                Assert.True(Sandbox.WaitFor(() => Popups().Count == 2));
+
+                // Information alerts are not shown with these settings.
+                SetAlerts(sandbox, Row("CartridgeMissing", "Information", "color=\"Black\""));
+                Print();
+                Assert.True(Sandbox.WaitFor(() => Popups().Count == 0));
+
+                SetAlerts(sandbox, Row("PaperJam", "Error", "location=\"Tray 2\""));
+                Print();
+                Assert.True(Sandbox.WaitFor(() => Popup(Jam) != null));
             }
         }
 

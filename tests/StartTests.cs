@@ -51,6 +51,9 @@ namespace StatusAlerts.Tests
                 TrayEntry(sandbox.Start(), "USB001").PerformClick();
                 Assert.False(sandbox.StateManager.GetStateDevice("USB001").AlertSystemOn);
                 Assert.Equal(1, sandbox.StateManager.IsAlertSystemOn);
+                // Saving alerts off again does not count the printer off twice.
+                sandbox.StateManager.UpdateAlertsSettingsForADevice("USB001", false, true, true, false, true, true, true, false);
+                Assert.Equal(1, sandbox.StateManager.IsAlertSystemOn);
                 sandbox.Stop();
 
                 StateManager sm = sandbox.Start();
@@ -119,6 +122,18 @@ namespace StatusAlerts.Tests
                 Assert.True(device.Initialized);
                 Assert.True(device.RegisteredWithService);
                 Assert.Equal(2, sm.IsAlertSystemOn);
+
+                // Alerts switched off while offline: the printer stays uncounted offline and online.
+                sandbox.Edit("office-color", text => text.Replace("connected=\"true\"", "connected=\"false\""));
+                Assert.True(Sandbox.WaitFor(() => !device.DeviceConnected));
+                sm.UpdateAlertsSettingsForADevice("USB001", false, true, true, false, true, true, true, false);
+                Assert.Equal(1, sm.IsAlertSystemOn);
+                sandbox.Edit("office-color", text => text.Replace("connected=\"false\"", "connected=\"true\""));
+                Assert.True(Sandbox.WaitFor(() => device.DeviceConnected));
+                Assert.False(device.RegisteredWithMasterSwitch);
+                sandbox.Edit("office-color", text => text.Replace("connected=\"true\"", "connected=\"false\""));
+                Assert.True(Sandbox.WaitFor(() => !device.DeviceConnected));
+                Assert.Equal(1, sm.IsAlertSystemOn);
             }
         }
 
