@@ -185,7 +185,7 @@ namespace Com.HP.App.Alerts
                 // Create the state object.
                 CheckerSpotRequestState state = new CheckerSpotRequestState();
                 state.request = _webRequest;
-                // Stored so that AbortRequest and TimeoutCallback can abort this request.
+                // Stored so that AbortRequest can abort this request.
                 _currentRequestState = state;
 
                 // Put the request into the state object so it can be passed around.               
@@ -210,8 +210,8 @@ namespace Com.HP.App.Alerts
         
 
         /// <summary>
-        /// A reply raised once no subscriber is attached goes to no one. An abort raises two: the
-        /// Aborted reply, after which the agent detaches, and then the Error of the cancelled read.
+        /// A reply raised once no subscriber is attached goes to no one. An abort or a timeout
+        /// raises only its own reply: the cancelled read reports nothing more.
         /// </summary>
         protected void OnCheckerSpotReply(CheckerSpotRequestStatus status)
         {
@@ -229,8 +229,8 @@ namespace Com.HP.App.Alerts
                 // State of request is asynchronous.
                 CheckerSpotRequestState requestState = (CheckerSpotRequestState)asynchronousResult.AsyncState;
                 HttpWebRequest myHttpWebRequest = requestState.request;
-                // After an abort, EndGetResponse throws a WebException, which is reported as Error
-                // as well.
+                // After an abort, EndGetResponse throws a WebException with RequestCanceled, which
+                // is not reported again: AbortRequest or TimeoutCallback already did.
                 requestState.response = (HttpWebResponse)myHttpWebRequest.EndGetResponse(asynchronousResult);
                 StreamReader streamReader = new StreamReader(requestState.response.GetResponseStream());
                 // The whole page body is kept as the offer, and ParseResponse reads the result
@@ -243,7 +243,8 @@ namespace Com.HP.App.Alerts
             {
                 DebugOutput.WriteLine(e.Message, 3);
                 DebugOutput.WriteLine(e.Status.ToString(), 3);
-                OnCheckerSpotReply(CheckerSpotRequestStatus.Error);
+                if (e.Status != WebExceptionStatus.RequestCanceled)
+                    OnCheckerSpotReply(CheckerSpotRequestStatus.Error);
             }
             catch (Exception e)
             {
@@ -319,7 +320,7 @@ namespace Com.HP.App.Alerts
 
         /// <summary>
         /// Registered with executeOnlyOnce, so it runs once. If the response arrives first,
-        /// timedOut is false and nothing happens.
+        /// timedOut is false and nothing happens. state is the request this wait was registered for.
         /// </summary>
         private void TimeoutCallback(object state, bool timedOut)
         {
@@ -327,9 +328,9 @@ namespace Com.HP.App.Alerts
             if (timedOut)
             {
                 DebugOutput.WriteLine("TimeoutCallback is called", 3);
-                if (_currentRequestState != null)
+                if (state != null)
                 {
-                    _currentRequestState.request.Abort();
+                    ((CheckerSpotRequestState)state).request.Abort();
                     DebugOutput.WriteLine("Set status to timeout", 3);
                     OnCheckerSpotReply(CheckerSpotRequestStatus.Timeout);
                 }
@@ -396,6 +397,7 @@ namespace Com.HP.App.Alerts
             {
                 DebugOutput.WriteLine("GetServerURLFromRegistry(): reg is not null", 3);
                 Object obj = reg.GetValue("URL");
+                reg.Close();
                 if (obj != null)
                 {
                     url = obj.ToString();

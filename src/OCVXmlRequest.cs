@@ -63,9 +63,10 @@ namespace Com.HP.App.Alerts
 		public virtual string BuildOCVXmlRequest(SuppliesStatusArrayProcessor ssa, string printerModel, string printerSerialNumber)
 		{
 			_ssa = ssa;
-			// Each supported colour is reset to Undefined so that results from an earlier request
-			// do not carry over to this one.
+			// Each supported colour is reset to Undefined, and the authentications start again from
+			// one empty slot, so that an earlier request does not carry over to this one.
 			initializeOCVStatus();
+			authentications =new Authentication[1];
 
 			Referrer referrer = new Referrer();
 			referrer.type = "x-referrer-path";
@@ -74,9 +75,11 @@ namespace Com.HP.App.Alerts
 			//Assemble the Root element: LocaleInfomationSource
 			LocaleInformationSource locale = new LocaleInformationSource();
 			locale.type = "printing-device";
-			// This combines the user's locale name with the ISO two-letter country code. The
-			// locale name may already contain a region, for example "en-US" plus "US".
-			locale.Language = (GetLanguage() + "-" +GetCountryCode());
+			// This combines the user's language with the ISO two-letter country code, for example
+			// "en" plus "US". A locale name that already contains a region, such as "en-US", is
+			// used as it is.
+			string language = GetLanguage();
+			locale.Language = (language.IndexOf('-') < 0) ? (language + "-" +GetCountryCode()) : language;
 			// This produces local time in the form yyyy-MM-ddTHH:mm:ss, with no time zone offset.
 			locale.TimeStamp = (System.DateTime.Now.ToString("yyyy-MM-ddT" + DateTime.Now.ToString("HH:mm:ss")))  ;
 			
@@ -590,6 +593,7 @@ namespace Com.HP.App.Alerts
 			if((geoKey = Registry.CurrentUser.OpenSubKey("Control Panel\\International\\Geo")) != null)
 			{
 				object value = geoKey.GetValue("Nation");
+				geoKey.Close();
 				if (value != null)
 				{				        
 					try 
@@ -625,6 +629,7 @@ namespace Com.HP.App.Alerts
 			if (lastLanguageKey != null )
 			{			
 				object LocaleName = lastLanguageKey.GetValue("LocaleName");
+				lastLanguageKey.Close();
 				DebugOutput.WriteLine("found regkey", 3);
 				if (LocaleName != null)
 				{
@@ -664,8 +669,8 @@ namespace Com.HP.App.Alerts
 			else
 			{
 				// On failure this returns a full tag such as "en-US", while success returns only a
-				// two-letter code such as "en". The caller then appends a country code to either
-				// form.
+				// two-letter code such as "en". The caller appends a country code only to the
+				// two-letter form.
 				retVal = "en-US";
 				DebugOutput.WriteLine("GetLocalInfo failed: Local name =" + retVal, 3);
 				

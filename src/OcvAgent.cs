@@ -138,8 +138,8 @@ namespace Com.HP.App.Alerts
                     {
                         _ocvRequest = new OCVXmlRequest();
                     }
-                    // content stays null if building throws, and the null check below then reports
-                    // the failure.
+                    // A build that throws is reported here and ends the round, so the null check below
+                    // reports only a build that gave no XML.
                     string content = null;
                     try
                     {
@@ -149,6 +149,7 @@ namespace Com.HP.App.Alerts
                     {
                         DebugOutput.WriteLine("Fail building xml request", 3);
                         DisplayUnableToAuthenticateError();
+                        return;
                     }
                     if (content != null)
                     {

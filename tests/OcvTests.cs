@@ -180,7 +180,9 @@ namespace StatusAlerts.Tests
         [Fact]
         public void RequestXmlFollowsTheRules()
         {
-            XmlDocument request = Build();
+            OCVXmlRequest ocv = new OCVXmlRequest();
+            XmlDocument request = Build(ocv);
+            Assert.Equal("en-US", request.GetElementsByTagName("Language", Ns)[0].InnerText);
             Assert.Equal(new[] { "1", "2", "3", "4" }, request.GetElementsByTagName("Authentication", Ns).Cast<XmlElement>().Select(e => e.GetAttribute("Id")));
             Assert.Equal(new[] { "186F", "1774", "1774", "1774" }, Values(request, "x-laserjet-cartridge-manu-date"));
             Assert.Equal(new[] { "33431122", "11223344", "11223345", "11223346" }, Values(request, "x-laserjet-supplyserialnum"));
@@ -188,7 +190,8 @@ namespace StatusAlerts.Tests
             Assert.Equal(new[] { "1F2E3D4C" }, Values(request, "x-laserjet-cartridge-signature"));
 
             _sandbox.Edit("front-desk", s => s.Replace("<Supply color=\"Black\" state=\"Authenticated\"", "<Supply color=\"Black\" state=\"NotAuthenticated\""));
-            request = Build();
+            // The same request object builds again from this printer's cartridges alone.
+            request = Build(ocv);
             Assert.Equal(new[] { "1", "2", "3" }, request.GetElementsByTagName("Authentication", Ns).Cast<XmlElement>().Select(e => e.GetAttribute("Id")));
             Assert.Equal("11223344", Values(request, "x-laserjet-supplyserialnum").First());
         }
@@ -288,10 +291,10 @@ namespace StatusAlerts.Tests
             }
         }
 
-        XmlDocument Build()
+        XmlDocument Build(OCVXmlRequest ocv)
         {
             XmlDocument doc = new XmlDocument();
-            doc.LoadXml(new OCVXmlRequest().BuildOCVXmlRequest(Supplies(), "Laser Pro M451", "CNF8H90123"));
+            doc.LoadXml(ocv.BuildOCVXmlRequest(Supplies(), "Laser Pro M451", "CNF8H90123"));
             return doc;
         }
 
