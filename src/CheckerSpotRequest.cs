@@ -232,11 +232,14 @@ namespace Com.HP.App.Alerts
                 // After an abort, EndGetResponse throws a WebException with RequestCanceled, which
                 // is not reported again: AbortRequest or TimeoutCallback already did.
                 requestState.response = (HttpWebResponse)myHttpWebRequest.EndGetResponse(asynchronousResult);
-                StreamReader streamReader = new StreamReader(requestState.response.GetResponseStream());
-                // The whole page body is kept as the offer, and ParseResponse reads the result
-                // field out of it.
-                checkerSpotOffer = streamReader.ReadToEnd().Trim();
-                streamReader.Close();
+                // The reader and the response are closed even when the read throws.
+                using (requestState.response)
+                using (StreamReader streamReader = new StreamReader(requestState.response.GetResponseStream()))
+                {
+                    // The whole page body is kept as the offer, and ParseResponse reads the result
+                    // field out of it.
+                    checkerSpotOffer = streamReader.ReadToEnd().Trim();
+                }
                 OnCheckerSpotReply(CheckerSpotRequestStatus.Completed);
             }
             catch (WebException e)

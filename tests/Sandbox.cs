@@ -57,9 +57,24 @@ namespace StatusAlerts.Tests
         /// <summary>
         /// Changes a printer's file as a user editing it would.
         /// </summary>
+        /// <summary>
+        /// Rewrites a printer file; a write that the program's own reads of it block (mono checks
+        /// sharing within the process) is tried again a moment later.
+        /// </summary>
         public void Edit(string name, Func<string, string> change)
         {
-            File.WriteAllText(Printer(name), change(File.ReadAllText(Printer(name))));
+            for (int attempt = 0; ; attempt++)
+            {
+                try
+                {
+                    File.WriteAllText(Printer(name), change(File.ReadAllText(Printer(name))));
+                    return;
+                }
+                catch (IOException) when (attempt < 4)
+                {
+                    System.Threading.Thread.Sleep(50);
+                }
+            }
         }
 
         public StateManager Start()
