@@ -230,25 +230,25 @@ namespace Com.HP.App.Alerts
                                 // the loop and selects the at-risk view.
                                 foreach (UiConsumableLabelCodes code in supportedCartridges)
                                 {
-                                    if ((code == UiConsumableLabelCodes.Kulay1) && ((_ocvDialog.SuppliesStatus.BlackOcvStatus != OCVAuthenticationStatus.FirstGenuineHP) && (_ocvDialog.SuppliesStatus.BlackOcvStatus != OCVAuthenticationStatus.GenuineHP)))
+                                    if ((code == UiConsumableLabelCodes.Black) && ((_ocvDialog.SuppliesStatus.BlackOcvStatus != OCVAuthenticationStatus.FirstGenuineHP) && (_ocvDialog.SuppliesStatus.BlackOcvStatus != OCVAuthenticationStatus.GenuineHP)))
                                     {
                                         genuine = false;
                                         DebugOutput.WriteLine("Black is not genuine - code = {0}", 3, _ocvDialog.SuppliesStatus.BlackOcvStatus.ToString());
                                         break;
                                     }
-                                    else if ((code == UiConsumableLabelCodes.Kulay2) && ((_ocvDialog.SuppliesStatus.CyanOcvStatus != OCVAuthenticationStatus.FirstGenuineHP) && (_ocvDialog.SuppliesStatus.CyanOcvStatus != OCVAuthenticationStatus.GenuineHP)))
+                                    else if ((code == UiConsumableLabelCodes.Cyan) && ((_ocvDialog.SuppliesStatus.CyanOcvStatus != OCVAuthenticationStatus.FirstGenuineHP) && (_ocvDialog.SuppliesStatus.CyanOcvStatus != OCVAuthenticationStatus.GenuineHP)))
                                     {
                                         genuine = false;
                                         DebugOutput.WriteLine("Cyan is not genuine - code = {0}", 3, _ocvDialog.SuppliesStatus.CyanOcvStatus.ToString());
                                         break;
                                     }
-                                    else if ((code == UiConsumableLabelCodes.Kulay3) && ((_ocvDialog.SuppliesStatus.MagentaOcvStatus != OCVAuthenticationStatus.FirstGenuineHP) && (_ocvDialog.SuppliesStatus.MagentaOcvStatus != OCVAuthenticationStatus.GenuineHP)))
+                                    else if ((code == UiConsumableLabelCodes.Magenta) && ((_ocvDialog.SuppliesStatus.MagentaOcvStatus != OCVAuthenticationStatus.FirstGenuineHP) && (_ocvDialog.SuppliesStatus.MagentaOcvStatus != OCVAuthenticationStatus.GenuineHP)))
                                     {
                                         genuine = false;
                                         DebugOutput.WriteLine("magenta is not genuine - code = {0}", 3, _ocvDialog.SuppliesStatus.MagentaOcvStatus.ToString());
                                         break;
                                     }
-                                    else if ((code == UiConsumableLabelCodes.Kulay4) && ((_ocvDialog.SuppliesStatus.YellowOcvStatus != OCVAuthenticationStatus.FirstGenuineHP) && (_ocvDialog.SuppliesStatus.YellowOcvStatus != OCVAuthenticationStatus.GenuineHP)))
+                                    else if ((code == UiConsumableLabelCodes.Yellow) && ((_ocvDialog.SuppliesStatus.YellowOcvStatus != OCVAuthenticationStatus.FirstGenuineHP) && (_ocvDialog.SuppliesStatus.YellowOcvStatus != OCVAuthenticationStatus.GenuineHP)))
                                     {
                                         genuine = false;
                                         DebugOutput.WriteLine("yellow is not genuine - code = {0}", 3, _ocvDialog.SuppliesStatus.YellowOcvStatus.ToString());
@@ -323,7 +323,7 @@ namespace Com.HP.App.Alerts
         }
         
         /// <summary>
-        /// Returns true as soon as any supported cartridge is in the AuthenticationStatus state and
+        /// Returns true as soon as any supported cartridge is in the Authenticated state and
         /// reports the IXVEVO brand option. The check order only affects which line is logged.
         /// </summary>
         protected virtual bool IsThereOneGenuineCartrige(SuppliesStatusArrayProcessor ssa)
@@ -332,7 +332,7 @@ namespace Com.HP.App.Alerts
         
             if (ssa.BlackSupported)
             {                               
-                if (ssa.BlackCartridgeState == UiConsumablesAuthorizationState.AuthenticationStatus)
+                if (ssa.BlackCartridgeState == UiConsumablesAuthorizationState.Authenticated)
                 {
                     // Check to see if the supply is a HP supply
                     if (ssa.BlackCartridgeBrand == UiConsumablesBrandOptions.HP)
@@ -345,7 +345,7 @@ namespace Com.HP.App.Alerts
         
             if (ssa.CyanSupported)
             {                               
-                if (ssa.CyanCartridgeState == UiConsumablesAuthorizationState.AuthenticationStatus)
+                if (ssa.CyanCartridgeState == UiConsumablesAuthorizationState.Authenticated)
                 {
                     // Check to see if the supply is a HP supply
                     if (ssa.CyanCartridgeBrand == UiConsumablesBrandOptions.HP)
@@ -358,7 +358,7 @@ namespace Com.HP.App.Alerts
         
             if (ssa.MagentaSupported)
             {
-                if (ssa.MagentaCartridgeState == UiConsumablesAuthorizationState.AuthenticationStatus)
+                if (ssa.MagentaCartridgeState == UiConsumablesAuthorizationState.Authenticated)
                 {
                     // Check to see if the supply is a HP supply
                     if (ssa.MagentaCartridgeBrand == UiConsumablesBrandOptions.HP)
@@ -371,7 +371,7 @@ namespace Com.HP.App.Alerts
         
             if (ssa.YellowSupported)
             {
-                if (ssa.YellowCartridgeState == UiConsumablesAuthorizationState.AuthenticationStatus)
+                if (ssa.YellowCartridgeState == UiConsumablesAuthorizationState.Authenticated)
                 {
                     // Check to see if the supply is a HP supply
                     if (ssa.YellowCartridgeBrand == UiConsumablesBrandOptions.HP)
@@ -386,7 +386,7 @@ namespace Com.HP.App.Alerts
         }
         
         /// <summary>
-        /// The list is built in the order Kulay1 to Kulay4, and its length is compared with the
+        /// The list is built in the order Black to Yellow, and its length is compared with the
         /// result count.
         /// </summary>
         ArrayList SupportedCartridges(SuppliesStatusArrayProcessor ssa)
@@ -394,19 +394,19 @@ namespace Com.HP.App.Alerts
             ArrayList list = new ArrayList();
             if (ssa.BlackSupported)
             {
-                list.Add(UiConsumableLabelCodes.Kulay1);
+                list.Add(UiConsumableLabelCodes.Black);
             }
             if (ssa.CyanSupported)
             {
-                list.Add(UiConsumableLabelCodes.Kulay2);
+                list.Add(UiConsumableLabelCodes.Cyan);
             }
             if (ssa.MagentaSupported)
             {
-                list.Add(UiConsumableLabelCodes.Kulay3);
+                list.Add(UiConsumableLabelCodes.Magenta);
             }
             if (ssa.YellowSupported)
             {
-                list.Add(UiConsumableLabelCodes.Kulay4);
+                list.Add(UiConsumableLabelCodes.Yellow);
             }
             return list;
         }        

@@ -26,20 +26,12 @@ namespace Com.HP.HPXML.Mapper
             NonCritical
         }
 
-        /// <summary>
-        /// Black..Yellow name the cartridges; Kulay1..Kulay4 are the black, cyan, magenta and
-        /// yellow slots, kept as members of their own.
-        /// </summary>
         public enum UiConsumableLabelCodes
         {
             Black,
             Cyan,
             Magenta,
-            Yellow,
-            Kulay1,
-            Kulay2,
-            Kulay3,
-            Kulay4
+            Yellow
         }
 
         public enum UiAlertDetailsCategory
@@ -56,14 +48,13 @@ namespace Com.HP.HPXML.Mapper
         }
 
         /// <summary>
-        /// Zero is "not set"; AuthenticationStatus is another name of Authenticated.
+        /// Zero is "not set".
         /// </summary>
         public enum UiConsumablesAuthorizationState
         {
             Unknown,
             Authenticated,
-            NotAuthenticated,
-            AuthenticationStatus = Authenticated
+            NotAuthenticated
         }
 
         /// <summary>
