@@ -35,10 +35,7 @@ namespace Com.HP.App.Alerts
 	private delegate void CallMasterSwitchCallBack(object sender, DevicePollingEventArgs e);
 	private delegate void CallOnPrintJobChange(object sender, ManagementObject printJob);
 	private delegate void CallOnPrinterJobChange(object sender, PrintJobChangeEventArgs e);
-	/// <summary>
-	/// Service  Event Call Bakc delegate 
-	/// </summary>
-	private delegate bool SECC(EventingPacket.SubPacket packet);
+	private delegate bool CallServiceEventingCallback(EventingPacket.SubPacket packet);
 
 	#endregion
 
@@ -112,7 +109,7 @@ namespace Com.HP.App.Alerts
 
 		// The systray is created before InitialDeviceProcessing, because initialization adds each
 		// printer to its alert menu.
-		_systray = new ToolBoxSysTray(this); ;
+		_systray = new ToolBoxSysTray(this);
 		
 		_printQueueMonitor = null;
 
@@ -713,7 +710,7 @@ namespace Com.HP.App.Alerts
 	public bool SubscribeToServiceEvents(ServiceCommunicator.EventTypes[] types, StateDevice stateDevice)
 	{
 		HPDebug.DebugOutput.WriteLine("StateManager:SubscribeToServiceEvents >>", HPDebug.MEDIUM_VERBOSITY);
-		bool allsob = false;
+		bool subscribed = false;
 
 		// Only LEDM devices that are not yet registered subscribe. This keeps
 		// _ledmDevicesRegisteredForEvents at one per registered device.
@@ -726,20 +723,20 @@ namespace Com.HP.App.Alerts
 			{
 				IHPLaserJetService HPLJService = HPLaserJetServiceWrapper.Instance();
 
-				allsob = HPLJService.SubscribeToEvents(stateDevice.LEDMGuid,
+				subscribed = HPLJService.SubscribeToEvents(stateDevice.LEDMGuid,
 						types, new ServiceCommunicator.EventingCallBack(ServiceEventingCallback));
 
 				// The counter and the flag change only when the service accepts the subscription.
 				// A refused subscription can be retried on the next connect.
-				if (allsob)
+				if (subscribed)
 				{
 					_ledmDevicesRegisteredForEvents++;
 					stateDevice.RegisteredWithService = true;
 				}
 			}
 		}
-		HPDebug.DebugOutput.WriteLine("StateManager:SubscribeToServiceEvents - success flag = {0} ", HPDebug.MEDIUM_VERBOSITY, allsob);
-		return allsob;
+		HPDebug.DebugOutput.WriteLine("StateManager:SubscribeToServiceEvents - success flag = {0} ", HPDebug.MEDIUM_VERBOSITY, subscribed);
+		return subscribed;
 	}
 	/// <summary>
 	/// The update is sent only for LEDM devices. remove is passed through unchanged.
@@ -762,9 +759,9 @@ namespace Com.HP.App.Alerts
 		// number of devices flagged as registered.
 		if (stateDevice.RegisteredWithService)
 		{
-			bool allsob = HPLJService.RemoveEventSubscription(stateDevice.LEDMGuid);
+			bool removed = HPLJService.RemoveEventSubscription(stateDevice.LEDMGuid);
 
-			if (allsob)
+			if (removed)
 			{
 				_ledmDevicesRegisteredForEvents--;
 				stateDevice.RegisteredWithService = false;
@@ -975,9 +972,9 @@ namespace Com.HP.App.Alerts
 					//processing for event monitoring
 					if (xmlObjectManager.Device.IsLedmDataModel)
 					{
-						Object synpring = _printerList.SyncRoot;
+						Object printerlist = _printerList.SyncRoot;
 						//enter mutex
-						Monitor.Enter(synpring);
+						Monitor.Enter(printerlist);
 						try
 						{
 							if (_printerList.Contains(xmlObjectManager.Device.PortName))
@@ -997,7 +994,7 @@ namespace Com.HP.App.Alerts
 						finally
 						{
 							//exit mutex
-							Monitor.Exit(synpring);
+							Monitor.Exit(printerlist);
 						}//try-catch
 					}
 				}
@@ -2063,7 +2060,7 @@ namespace Com.HP.App.Alerts
 				// The service calls in on its own thread. The call runs on the form's thread and
 				// waits for it to finish. Success means the call was delivered, not that an alert
 				// check ran.
-				IAsyncResult ipar = (IAsyncResult) BeginInvoke(new SECC(this.ServiceEventingCallback), new object[] {packet}); 
+				IAsyncResult ipar = (IAsyncResult) BeginInvoke(new CallServiceEventingCallback(this.ServiceEventingCallback), new object[] {packet}); 
 				EndInvoke(ipar);
 
 				success = true;
