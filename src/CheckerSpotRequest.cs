@@ -189,7 +189,7 @@ namespace Com.HP.App.Alerts
                 _currentRequestState = state;
 
                 // Put the request into the state object so it can be passed around.               
-                IAsyncResult result = (IAsyncResult)_webRequest.BeginGetResponse(RespCallback, state);
+                IAsyncResult result = _webRequest.BeginGetResponse(RespCallback, state);
 
                 // this line implements the timeout, if there is a timeout, the callback fires and the request becomes aborted.
                 ThreadPool.RegisterWaitForSingleObject(result.AsyncWaitHandle, TimeoutCallback, state, 30000, true);

@@ -59,7 +59,7 @@ namespace Com.HP.App.Alerts
                     // Snooze settings are not part of the stream. Every load restarts with a 60000
                     // ms interval and no snoozed alerts.
                     this._snoozeTimerInterval = 60000;
-                    this._numberOfSnoozedAlerts = (int)0;
+                    this._numberOfSnoozedAlerts = 0;
                     break;
                 default:
                     string msg = string.Format("StateDevice: Version {0} is not supported.", version.ToString(2));
@@ -1084,9 +1084,8 @@ namespace Com.HP.App.Alerts
 							{
 								foreach (UiElementMapper.UiStatusCategory cat in alertMapper.StatusMessages)
 								{
-									UiElementMapper.UiStatusCategory temp = cat;
-									if (temp == UiElementMapper.UiStatusCategory.Processing ||
-										temp == UiElementMapper.UiStatusCategory.PrintingPageDirect)
+									if (cat == UiElementMapper.UiStatusCategory.Processing ||
+										cat == UiElementMapper.UiStatusCategory.PrintingPageDirect)
 									{
 										isprinting = true;
 										break;

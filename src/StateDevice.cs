@@ -536,17 +536,17 @@ namespace Com.HP.App.Alerts
 				// notification start up sequence.
 				if (_notificationTimer != null)
 				{
-					((System.IDisposable)_notificationTimer).Dispose();
+					_notificationTimer.Dispose();
 				}
 
 				// Get rid of the ALERT timer that pops the alert to show.
 				if (_alertTimer != null)
 				{
-					((System.IDisposable)_alertTimer).Dispose();
+					_alertTimer.Dispose();
 				}
 				if (_snoozeCallBackTimer != null)
 				{
-					((System.IDisposable)_snoozeCallBackTimer).Dispose();
+					_snoozeCallBackTimer.Dispose();
 				}
 			}
 		}
@@ -1080,8 +1080,6 @@ namespace Com.HP.App.Alerts
 			DebugOutput.WriteLine("StateDevice() GetDeviceImage >>", 3);
 			string productPath = (string) this.ClientDevice["ProductPath"];
 
-			string baseModelName = (string) this.ClientDevice["BaseModelName"];
-
 			string path = productPath + Path.DirectorySeparatorChar + "resources" + Path.DirectorySeparatorChar + "images" + Path.DirectorySeparatorChar + PictureFileName;
 
 			Bitmap retval = null;
@@ -1117,7 +1115,7 @@ namespace Com.HP.App.Alerts
 				}
 			}
 
-			return (Bitmap)retval;
+			return retval;
 		}
 
 		/// <summary>
@@ -1165,7 +1163,7 @@ namespace Com.HP.App.Alerts
 				this.AlertTimerActive = false;
 				this.AlertTimer.Stop();
 				this.AlertTimer.Tick -= new System.EventHandler(this.OnAlertTimerTick);
-				((System.IDisposable)(this.AlertTimer)).Dispose();
+				this.AlertTimer.Dispose();
 				this.AlertTimer = null;
 			}
 			else
@@ -1328,7 +1326,7 @@ namespace Com.HP.App.Alerts
 				_snoozeTimerActive = false;
 				_snoozeCallBackTimer.Stop();
 				_snoozeCallBackTimer.Tick -= new System.EventHandler(this.SnoozeTimerTick);
-				((System.IDisposable)(_snoozeCallBackTimer)).Dispose();
+				_snoozeCallBackTimer.Dispose();
 				_snoozeCallBackTimer = null;
 			}
 			else

@@ -486,7 +486,7 @@ namespace Com.HP.App.Alerts
 	{
 		HPDebug.DebugOutput.WriteLine("StateManager() UpdateAlertsSettingsForADevice >>", HPDebug.MEDIUM_VERBOSITY);
 		StateDevice tempDevice = (StateDevice)_printerList[devicePortName];
-		String modelName = (tempDevice != null) ? (String)((ClientDevice)tempDevice.ClientDevice)["Model"] : null;
+		String modelName = (tempDevice != null) ? (String)tempDevice.ClientDevice["Model"] : null;
 
 		if (tempDevice != null)
 		{
@@ -789,7 +789,7 @@ namespace Com.HP.App.Alerts
 
 			try
 			{
-				IAsyncResult ipar = (IAsyncResult) BeginInvoke(new CallDeviceConnected(this.DeviceDisconnected), new object[] {sender, e});
+				IAsyncResult ipar = BeginInvoke(new CallDeviceConnected(this.DeviceDisconnected), new object[] {sender, e});
 				EndInvoke(ipar);
 			}
 			catch (Exception ex)
@@ -873,7 +873,7 @@ namespace Com.HP.App.Alerts
 
 			try
 			{
-				IAsyncResult ipar = (IAsyncResult) BeginInvoke(new CallDeviceConnected(this.DeviceConnected), new object[] {sender, e});
+				IAsyncResult ipar = BeginInvoke(new CallDeviceConnected(this.DeviceConnected), new object[] {sender, e});
 				EndInvoke(ipar);
 			}
 			catch (Exception ex)
@@ -1212,8 +1212,7 @@ namespace Com.HP.App.Alerts
 	{
 		HPDebug.DebugOutput.WriteLine("StateManager() BeginAlertsSequence >>", HPDebug.MEDIUM_VERBOSITY);
 
-		ManagementObject job = (ManagementObject)printJob;
-		PrintJobInfo thisJob = new PrintJobInfo((uint) job["JobId"], (string) job["Name"]);
+		PrintJobInfo thisJob = new PrintJobInfo((uint) printJob["JobId"], (string) printJob["Name"]);
 
 		try
 		{
@@ -1338,7 +1337,7 @@ namespace Com.HP.App.Alerts
 				break;
 		}
 
-		return (PrinterStatusType)stateToReturn;
+		return stateToReturn;
 	}
 
 	private void InitializeComponent() 
@@ -1369,7 +1368,7 @@ namespace Com.HP.App.Alerts
 		{
 			try
 			{
-				IAsyncResult ipar = (IAsyncResult) BeginInvoke(new CallChangeEnumList(ChangeEnumListAdd), new object[] {e.PortName});
+				IAsyncResult ipar = BeginInvoke(new CallChangeEnumList(ChangeEnumListAdd), new object[] {e.PortName});
 				EndInvoke(ipar);
 			}
 			catch (Exception ex)
@@ -1399,7 +1398,7 @@ namespace Com.HP.App.Alerts
 		{
 			try
 			{
-				IAsyncResult ipar = (IAsyncResult) BeginInvoke(new CallChangeEnumList(ChangeEnumListRemove), new object[] {e.PortName});
+				IAsyncResult ipar = BeginInvoke(new CallChangeEnumList(ChangeEnumListRemove), new object[] {e.PortName});
 				EndInvoke(ipar);
 			}
 			catch (Exception ex)
@@ -1566,7 +1565,7 @@ namespace Com.HP.App.Alerts
 		{
 			try
 			{
-				IAsyncResult ipar = (IAsyncResult) BeginInvoke(new CallOnPrinterJobChange(this.OnPrinterJobChange), new object[] {sender, e});
+				IAsyncResult ipar = BeginInvoke(new CallOnPrinterJobChange(this.OnPrinterJobChange), new object[] {sender, e});
 				EndInvoke(ipar);
 			}
 			catch (Exception ex)
@@ -1605,7 +1604,7 @@ namespace Com.HP.App.Alerts
 		{
 			try
 			{
-				IAsyncResult ipar = (IAsyncResult) BeginInvoke(new CallOnPrintJobChange(this.OnPrintJobChange), new object[] {sender, printJob});
+				IAsyncResult ipar = BeginInvoke(new CallOnPrintJobChange(this.OnPrintJobChange), new object[] {sender, printJob});
 				EndInvoke(ipar);
 			}
 			catch (Exception ex)
@@ -1617,9 +1616,7 @@ namespace Com.HP.App.Alerts
 		{
 			try
 			{
-				ManagementObject temp = (ManagementObject) printJob.Clone();
 				ActivePrintJob(printJob);
-				temp.Dispose();
 			}
 			catch (Exception ex)
 			{
@@ -1736,7 +1733,7 @@ namespace Com.HP.App.Alerts
 			HPDebug.DebugOutput.WriteLine("StateManager.MasterSwitchCallBack() Has to merge threads", HPDebug.MEDIUM_VERBOSITY);
 			try
 			{
-				IAsyncResult ipar = (IAsyncResult) BeginInvoke(new CallMasterSwitchCallBack(this.MasterSwitchCallBack), new object[] {sender, e});
+				IAsyncResult ipar = BeginInvoke(new CallMasterSwitchCallBack(this.MasterSwitchCallBack), new object[] {sender, e});
 				EndInvoke(ipar);
 			}
 			catch (Exception ex)
@@ -2060,7 +2057,7 @@ namespace Com.HP.App.Alerts
 				// The service calls in on its own thread. The call runs on the form's thread and
 				// waits for it to finish. Success means the call was delivered, not that an alert
 				// check ran.
-				IAsyncResult ipar = (IAsyncResult) BeginInvoke(new CallServiceEventingCallback(this.ServiceEventingCallback), new object[] {packet}); 
+				IAsyncResult ipar = BeginInvoke(new CallServiceEventingCallback(this.ServiceEventingCallback), new object[] {packet}); 
 				EndInvoke(ipar);
 
 				success = true;
