@@ -551,7 +551,7 @@ namespace Com.HP.App.Alerts
 			Image tempImage = null;
 			bool show = false;
 			bool canclose = false;
-			bool canStdImage = false;
+			bool customImage = false;
 
 			//grab device image
 			if (token.DynamicPicture == null || token.ProductStatusAlertID == UiElementMapper.UiProductStatusAlertID.CartridgeProtection)
@@ -573,7 +573,7 @@ namespace Com.HP.App.Alerts
 			}
 			else
 			{
-				canStdImage = true;			//Custom image is being used
+				customImage = true;			//Custom image is being used
 				tempImage = GetDeviceImage(token.DynamicPicture);
 			}
 
@@ -585,12 +585,12 @@ namespace Com.HP.App.Alerts
 					// only open popup if the IB App is not installed
 					if (!IsIBAppInstalled())
 					{
-						anAlert = new LEDMPopupAlertOCV(token.AlertInfo, tempImage, canStdImage, tempBm, ClientDevice, token.SSAP);		
+						anAlert = new LEDMPopupAlertOCV(token.AlertInfo, tempImage, customImage, tempBm, ClientDevice, token.SSAP);		
 					}
 				}
 				else
 				{
-					anAlert = new LEDMPopupAlertCL20(token.AlertInfo, tempImage, canStdImage, tempBm, ClientDevice, token.SSAP);
+					anAlert = new LEDMPopupAlertCL20(token.AlertInfo, tempImage, customImage, tempBm, ClientDevice, token.SSAP);
 				}
 			}
 			catch (Exception e)
@@ -750,7 +750,7 @@ namespace Com.HP.App.Alerts
                                             
                                             //if this is a consumable alert, this will replace the AlertDetailsData
                                             AlertTableData.UiAlertsDetails details = null;
-                                            AlertTableData uiad = null;
+                                            AlertTableData colorAlertTableData = null;
                                             
                                             // A per-colour snooze record is stored only when the
                                             // first detail has data. That record is rebuilt with
@@ -762,12 +762,12 @@ namespace Com.HP.App.Alerts
                                                 details = new AlertTableData.UiAlertsDetails();
                                                 details._alertDetailsCategory = t.LedmErrorCode.alertDetails[0]._alertDetailsCategory;
                                                 details._alertDetailsData = cl;
-                                                uiad = new AlertTableData(t.LedmErrorCode.productStatusAlertID,
+                                                colorAlertTableData = new AlertTableData(t.LedmErrorCode.productStatusAlertID,
                                                     t.LedmErrorCode.alertSeverity, details, t.LedmErrorCode.Priority);
 
                                                 _parent.AddSnoozedLEDMAlert(DevPort, t.AlertInfo.SpecificTimeToShow,
                                                     t.AlertInfo.TimeSpanTillShow,
-                                                    uiad);
+                                                    colorAlertTableData);
                                             }
 
                                         }
@@ -877,7 +877,7 @@ namespace Com.HP.App.Alerts
 
 		#region Alert timer tick events
 		/// <summary>
-		/// Timer event that will call SimplifiedProcessgCurrentAlertsTreeInfo once our specified timeout is reached.
+		/// Timer event that will call SimplifiedProcessCurrentAlertsTreeInfo once our specified timeout is reached.
 		/// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>

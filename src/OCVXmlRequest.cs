@@ -25,8 +25,10 @@ namespace Com.HP.App.Alerts
 	public class OCVXmlRequest
 	{
 		[DllImport("kernel32.dll", CharSet=CharSet.Auto )]
-		static extern int GetLocaleInfo( uint Locale, uint LocalType,StringBuilder  lpLocaleData, uint cchData);[DllImport("kernel32.dll", CharSet=CharSet.Auto )]
-		static extern int GetGeoInfo( uint GeoId, uint Geotype, StringBuilder  lpGeoData, int cchData, int langid);		private Com.HP.App.HPAppTools.SuppliesStatusArrayProcessor _ssa;
+		static extern int GetLocaleInfo( uint Locale, uint LocalType,StringBuilder  lpLocaleData, uint cchData);
+		[DllImport("kernel32.dll", CharSet=CharSet.Auto )]
+		static extern int GetGeoInfo( uint GeoId, uint Geotype, StringBuilder  lpGeoData, int cchData, int langid);
+		private Com.HP.App.HPAppTools.SuppliesStatusArrayProcessor _ssa;
 		private Authentication[] authentications;
 		
 		public OCVXmlRequest()
@@ -166,13 +168,13 @@ namespace Com.HP.App.Alerts
 					xsi.Value = "http://www.w3.org/2001/XMLSchema-instance";
 					root.Attributes.Append(xsi);
 
-					XmlAttribute schemaLocScrach = xmlDoc.CreateAttribute("xsi", "schemaLocation", "http://www.w3.org/2001/XMLSchema-instance");
-					schemaLocScrach.Value = "http://www.printvendor.example/schemas/imaging/ljs/authenticationrequest/2010/04/27 AuthenticationRequest.xsd";
-					root.Attributes.Append(schemaLocScrach);
+					XmlAttribute schemaLocation = xmlDoc.CreateAttribute("xsi", "schemaLocation", "http://www.w3.org/2001/XMLSchema-instance");
+					schemaLocation.Value = "http://www.printvendor.example/schemas/imaging/ljs/authenticationrequest/2010/04/27 AuthenticationRequest.xsd";
+					root.Attributes.Append(schemaLocation);
 
-					XmlAttribute xmlnsScrach = xmlDoc.CreateAttribute("xmlns");
-					xmlnsScrach.Value = "http://www.printvendor.example/schemas/imaging/ljs/authenticationrequest/2010/04/27";
-					root.Attributes.Append(xmlnsScrach);
+					XmlAttribute xmlns = xmlDoc.CreateAttribute("xmlns");
+					xmlns.Value = "http://www.printvendor.example/schemas/imaging/ljs/authenticationrequest/2010/04/27";
+					root.Attributes.Append(xmlns);
 
 					if (memoryStream.Position != 0)
 					  memoryStream.Seek(0, System.IO.SeekOrigin.Begin); // set position to first  byte.

@@ -920,7 +920,7 @@ namespace Com.HP.App.Alerts
 				this._listOfDisplayedAlerts.Remove(tempToken);
 			}
 			DebugOutput.WriteLine("StateDevice() RemovePrinterErrorsFromList <<", 3);
-		} // end of RemovePrinterErrorssFromList method.
+		} // end of RemovePrinterErrorsFromList method.
 
 
 		/// <summary>
@@ -1393,7 +1393,7 @@ namespace Com.HP.App.Alerts
 								{
 									foreach (UiElementMapper.UiConsumableLabelCodes markerColor in token.MarkerColors)
 									{
-										AlertTableData DelemintedAlertTableData = null;
+										AlertTableData colorAlertTableData = null;
 
 										// Check for NULL detail data, else the subsequent data sets will fail
 										if (token.LedmErrorCode.alertDetails[0]._alertDetailsData != null)
@@ -1401,8 +1401,8 @@ namespace Com.HP.App.Alerts
 											AlertTableData.UiAlertsDetails alertsDetails = new AlertTableData.UiAlertsDetails();
 											alertsDetails._alertDetailsCategory = token.LedmErrorCode.alertDetails[0]._alertDetailsCategory;
 											alertsDetails._alertDetailsData = markerColor;
-											DelemintedAlertTableData = new AlertTableData(token.LedmErrorCode.productStatusAlertID, token.LedmErrorCode.alertSeverity, alertsDetails, token.LedmErrorCode.Priority);
-											this._parent.RemoveSnoozedLEDMAlert(this.DevPort, token.AlertInfo.SpecificTimeToShow, token.AlertInfo.TimeSpanTillShow, DelemintedAlertTableData);
+											colorAlertTableData = new AlertTableData(token.LedmErrorCode.productStatusAlertID, token.LedmErrorCode.alertSeverity, alertsDetails, token.LedmErrorCode.Priority);
+											this._parent.RemoveSnoozedLEDMAlert(this.DevPort, token.AlertInfo.SpecificTimeToShow, token.AlertInfo.TimeSpanTillShow, colorAlertTableData);
 										}
 									}
 								}
